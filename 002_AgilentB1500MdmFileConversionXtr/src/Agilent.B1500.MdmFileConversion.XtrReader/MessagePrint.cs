@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using M = Agilent.B1500.MdmFileConversion.Mdm;
+
+namespace Agilent.B1500.MdmFileConversion.XtrReader
+{
+    public class UnknownParameterException : XtrFormatException
+    {
+        private string key;
+        private string val;
+
+        public UnknownParameterException(string key, string val) :base(key) 
+        {
+            this.key = key;
+            this.val = val;
+        }
+
+        public string Key
+        {
+            get
+            {
+                return key;
+            }
+        }
+
+        public string Value
+        {
+            get
+            {
+                return val;
+            }
+        }
+
+        public override string Message
+        {
+            get
+            {
+                return string.Format("20008: Unknown parameter: {0}, Value: {1}.", key, val);
+            }
+        }
+    }
+
+    public class UnsupportedImpedanceModeException : XtrFormatException
+    {
+        private string mode;
+
+        public UnsupportedImpedanceModeException(string element, string mode) :base(element) 
+        {
+            this.mode = mode;
+        }
+
+        public override string Message
+        {
+            get
+            {
+                return string.Format("20005: Unsupported impedance model: {0}.", mode);
+            }
+        }
+    }
+
+    public class InvalidIntTextException : XtrFormatException
+    {
+        private string str;
+        public InvalidIntTextException(string element, string str) : base(element) 
+        {
+            this.str = str;
+        }
+
+        public override string Message
+        {
+            get
+            {
+                return string.Format("20010: Invalid character: {0}. Could not convert to integer.", str);
+            }
+        }
+    }
+
+    internal class XtrReaderMultiChannelIVSweep : XtrReader
+    {
+        public XtrReaderMultiChannelIVSweep(XtrReader reader) : base(reader) { }
+
+        protected override void ConvertHeader(Dictionary<string, List<string>> param)
+        {
+            ConvertInput(param);
+            ConvertSweep(param);
+            ConvertVer1ToSync();
+            ConvertOutput(param);
+        }
+
+        private void ConvertVer1ToSync()
+        {
+            // collect the number of variable 1 channels
+            List<int> num = new List<int>();
+            for (int i = 0; i < Mdm.Header.Inputs.Count; ++i)
+            {
+                if (Mdm.Header.Inputs[i].Sweep.Order == 1)
+                {
+                    num.Add(i);
+                }
+            }
+
+            // No need to synchronize when there are one or less variable 1 channels
+            if ((num.Count) <= 1) { return; }
+    
+            // MODE must be same
+            M.MdmMode mode = ((M.MdmPort)Mdm.Header.Inputs[0]).Mode;
+            for (int i = 1; i < num.Count; ++i)
+            {
+                if (mode != ((M.MdmPort)Mdm.Header.Inputs[num[i]]).Mode)
+                {
+                    // Mode mismatch
+                    throw new NoModeOfVar1IsSameException("Channel.Mode");
+                }
+            }
+
+            // SWEEP TYPE in VAR1 must be linear or log sweep
+            for (int i = 0; i < num.Count; ++i)
+            {
+                if ((Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.linear)
+                    && (Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.log))
+                {
+                    // All VAR1 channels do not have linear/log sweep
+                    throw new CouldNotConvertException(string.Format("20014: Could not convert test setup using multiple log sweep sources."), "Measurement.Primary.Scale");
+                }
+            }
+
+            // calculates slave rank parameter
+            // looking for master channel
+            // the moment that start != stop is detected, that VAR1 channel is assumed as master sweep source.
+            int masterIndex = 0;
+            for (int i = 0; i < num.Count; ++i)
+            {
+                // Search for the master input
+                if (Mdm.Header.Inputs[num[i]].Sweep.Start != Mdm.Header.Inputs[num[i]].Sweep.Stop)
+                {
+                    masterIndex = i;
+                    break;
+                }
+            }
+
+            // calculates ratio and offset of the slave channel's parameters
+            for (int i = 0; i < num.Count; ++i)
+            {
+                if (masterIndex != i)
+                {
+                    // convert sweep type to slave type
+                    Mdm.Header.Inputs[num[i]].Sweep.Type = M.MdmSweepType.zsweep;
+                    double masterStart = Mdm.Header.Inputs[num[masterIndex]].Sweep.Start;
+                    double masterStop = Mdm.Header.Inputs[num[masterIndex]].Sweep.Stop;
+                    double slaveStart = Mdm.Header.Inputs[num[i]].Sweep.Start;
+                    double slaveStop = Mdm.Header.Inputs[num[i]].Sweep.Stop;
+
+                    if (masterStop == masterStart)
+                    {
+                        // if master paramter doesn't vary.
+                        Mdm.Header.Inputs[num[i]].Sweep.Ratio = 0.0;
+                        Mdm.Header.Inputs[num[i]].Sweep.Offset = slaveStart - masterStart;
+                    }
+                    else
+                    {
+                        double ratio = (slaveStop - slaveStart) / (masterStop - masterStart);
+                        Mdm.Header.Inputs[num[i]].Sweep.Ratio = ratio;
+                        Mdm.Header.Inputs[num[i]].Sweep.Offset = slaveStart - (ratio * masterStart);
+                    }
+                    Mdm.Header.Inputs[num[i]].Sweep.MasterInput = Mdm.Header.Inputs[num[masterIndex]];
+                }
+            }
+        }
+    }
+}

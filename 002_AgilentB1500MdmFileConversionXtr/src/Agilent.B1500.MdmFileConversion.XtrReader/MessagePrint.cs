@@ -116,8 +116,8 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             // SWEEP TYPE in VAR1 must be linear or log sweep
             for (int i = 0; i < num.Count; ++i)
             {
-                if ((Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.linear)
-                    && (Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.log))
+                if ((Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.LIN)
+                    && (Mdm.Header.Inputs[num[i]].Sweep.Type != M.MdmSweepType.LOG))
                 {
                     // All VAR1 channels do not have linear/log sweep
                     throw new CouldNotConvertException(string.Format("20014: Could not convert test setup using multiple log sweep sources."), "Measurement.Primary.Scale");
@@ -144,7 +144,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 if (masterIndex != i)
                 {
                     // convert sweep type to slave type
-                    Mdm.Header.Inputs[num[i]].Sweep.Type = M.MdmSweepType.zsweep;
+                    Mdm.Header.Inputs[num[i]].Sweep.Type = M.MdmSweepType.SYNC;
                     double masterStart = Mdm.Header.Inputs[num[masterIndex]].Sweep.Start;
                     double masterStop = Mdm.Header.Inputs[num[masterIndex]].Sweep.Stop;
                     double slaveStart = Mdm.Header.Inputs[num[i]].Sweep.Start;

@@ -19,11 +19,11 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         {
             string vName = param["Measurement.Secondary.FName"][0];
             int index = FindParameter(param, "Channel.UnitTyp", "CMU");
-            this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.frequency));
+            this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.P));
             int cur = this.Mdm.Header.Inputs.Count - 1;
             this.Mdm.Header.Inputs[cur].ParamName = "CV_FREQ";
             ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Unit = param["Channel.Unit"][index];
-            this.Mdm.Header.Inputs[cur].Sweep.Type = M.MdmSweepType.list;
+            this.Mdm.Header.Inputs[cur].Sweep.Type = M.MdmSweepType.LIST;
             this.Mdm.Header.Inputs[cur].Sweep.Order = 2;
             this.Mdm.Header.Inputs[cur].Sweep.Number = param["Measurement.Secondary.Frequency"].Count;
 
@@ -59,7 +59,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 throw new NotFoundException( "Channel.UnitTyp", "Channel.UnitTyp", "SMU or CMU");
             }
 
-            this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.voltage));
+            this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.V));
             int cur = this.Mdm.Header.Inputs.Count - 1;
             ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node1 = unit;
             ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node2 = "GROUND";
@@ -71,7 +71,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 // set CMU rank parameter
                 vName = param["Channel.VName"][indexCmu];
                 unit = param["Channel.Unit"][indexCmu];
-                this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.voltage));
+                this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.V));
                 cur = this.Mdm.Header.Inputs.Count - 1;
                 ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node1 = unit;
                 ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node2 = "GROUND";
@@ -92,16 +92,16 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             switch (param["Measurement.ImpedanceMode.Model"][0])
             {
                 case "Cp-G": // Capacitance Parallel - Conductance
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.CName"][0], M.MdmMode.capacitance, node1, node2, unit));
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.GName"][0], M.MdmMode.conductance, node1, node2, unit));
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.CName"][0], M.MdmMode.C, node1, node2, unit));
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.GName"][0], M.MdmMode.G, node1, node2, unit));
                     break;
                 case "Cs-Rs": // Capacitance Series - Resistance
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.CName"][0], M.MdmMode.capacitance, node1, node2, unit));
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.RName"][0], M.MdmMode.resistance, node1, node2, unit));
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.CName"][0], M.MdmMode.C, node1, node2, unit));
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.RName"][0], M.MdmMode.R, node1, node2, unit));
                     break;
                 case "G-B": // Conductance-Susceptance
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.GName"][0], M.MdmMode.normalized, node1, node2, unit));
-                    output[output.Count - 1].YorZ = M.MdmAdmittanceImpedanceType.admittance;
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.GName"][0], M.MdmMode.X, node1, node2, unit));
+                    output[output.Count - 1].YorZ = M.MdmAdmittanceImpedanceType.Y;
                     if (param.ContainsKey("Measurement.ImpedanceMode.BName"))
                     {
                         output[output.Count - 1].ImagName = param["Measurement.ImpedanceMode.BName"][0];
@@ -114,8 +114,8 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     }
                     break;
                 case "R-X": // Resistance-Reactance
-                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.RName"][0], M.MdmMode.normalized, node1, node2, unit));
-                    output[output.Count - 1].YorZ = M.MdmAdmittanceImpedanceType.impedance;
+                    output.Add(new M.MdmOutput(param["Measurement.ImpedanceMode.RName"][0], M.MdmMode.X, node1, node2, unit));
+                    output[output.Count - 1].YorZ = M.MdmAdmittanceImpedanceType.Z;
                     if (param.ContainsKey("Measurement.ImpedanceMode.XName"))
                     {
                         output[output.Count - 1].ImagName = param["Measurement.ImpedanceMode.XName"][0];

@@ -333,14 +333,14 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 {
                     case "I":
                     case "IPULSE":
-                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.IName"][i], MdmMode.i, node1, node2, unit));
+                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.IName"][i], MdmMode.I, node1, node2, unit));
                         break;
                     case "V":
                     case "VPULSE":
-                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.VName"][i], MdmMode.v, node1, node2, unit));
+                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.VName"][i], MdmMode.V, node1, node2, unit));
                         break;
                     case "COMMON":
-                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.VName"][i], MdmMode.v, node1, node2, unit));
+                        mdm.Header.Inputs.Add(new MdmInput(param["Channel.VName"][i], MdmMode.V, node1, node2, unit));
                         break;
 
                     default:
@@ -403,8 +403,8 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 input.Compliance = DoubleParse("Measurement.Primary.Compliance", param["Measurement.Primary.Compliance"][index]);
             }
 
-            if (sweep.Type == MdmSweepType.linear
-                || sweep.Type == MdmSweepType.dpLinear)
+            if (sweep.Type == MdmSweepType.LIN
+                || sweep.Type == MdmSweepType.LIN_DOUBLE)
             {
                 List<string> param_ary;
                 if (param.TryGetValue("Measurement.Primary.Step", out param_ary))
@@ -422,13 +422,13 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     String name = String.Format("{0} or {1}", "Measurement.Primary.Step", "Measurement.Primary.Count");
                     throw new NotFoundException(name, name, String.Format("VAR1:{0}", input.Name));
                 }
-                if (sweep.Type == MdmSweepType.dpLinear)
+                if (sweep.Type == MdmSweepType.LIN_DOUBLE)
                 {
                     sweep.Number *= 2;
                 }
             }
-            else if (sweep.Type == MdmSweepType.log
-                     || sweep.Type == MdmSweepType.dpLog)
+            else if (sweep.Type == MdmSweepType.LOG
+                     || sweep.Type == MdmSweepType.LOG_DOUBLE)
             {
                 sweep.Number = ConvertSweepLog(GetSweepScale(param));
                 sweep.TotalNumber = CalculateLogSweepTotalNumber(sweep.Start, sweep.Stop, sweep.Number);
@@ -438,7 +438,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     logging.AppendWarningText(String.Format("20013: Log sweep stop value {0} was adjusted automatically.", input.Name));
                 }
                 sweep.Stop = newStop;
-                if (sweep.Type == MdmSweepType.dpLog)
+                if (sweep.Type == MdmSweepType.LOG_DOUBLE)
                 {
                     sweep.TotalNumber *= 2;
                 }
@@ -449,7 +449,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         {
             MdmSweep sweep = input.Sweep;
             sweep.Order = 1;
-            sweep.Type = MdmSweepType.paired;
+            sweep.Type = MdmSweepType.SYNC;
             sweep.Ratio = DoubleParse("Measurement.Synchronous.Ratio", param["Measurement.Synchronous.Ratio"][0]);
             sweep.Offset = DoubleParse("Measurement.Synchronous.Offset", param["Measurement.Synchronous.Offset"][0]);
             string masterSweep_ = GetMasterSweep(param);
@@ -469,7 +469,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         {
             MdmSweep sweep = input.Sweep;
             sweep.Order = 2;
-            sweep.Type = MdmSweepType.linear;
+            sweep.Type = MdmSweepType.LIN;
             sweep.Start = DoubleParse("Measurement.Secondary.Start", param["Measurement.Secondary.Start"][index]);
             sweep.Step = DoubleParse("Measurement.Secondary.Step", param["Measurement.Secondary.Step"][index]);
             sweep.Number = IntParse("Measurement.Secondary.Count", param["Measurement.Secondary.Count"][index]);
@@ -483,7 +483,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         protected void ConvertSweepConst(Dictionary<string, List<string>> param, MdmInput input, int index)
         {
             MdmSweep sweep = input.Sweep;
-            sweep.Type = MdmSweepType.unknown;
+            sweep.Type = MdmSweepType.CON;
             sweep.Value = DoubleParse("Measurement.Bias.Source", param["Measurement.Bias.Source"][index]);
         }
 
@@ -498,11 +498,11 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 {
                     case "I":
                     case "IPULSE":
-                        mdm.Header.Outputs.Add(new MdmOutput(param["Channel.VName"][i], MdmMode.v, node1, node2, unit));
+                        mdm.Header.Outputs.Add(new MdmOutput(param["Channel.VName"][i], MdmMode.V, node1, node2, unit));
                         break;
                     case "V":
                     case "VPULSE":
-                        mdm.Header.Outputs.Add(new MdmOutput(param["Channel.IName"][i], MdmMode.i, node1, node2, unit));
+                        mdm.Header.Outputs.Add(new MdmOutput(param["Channel.IName"][i], MdmMode.I, node1, node2, unit));
                         break;
                     case "COMMON":
                         break;
@@ -612,7 +612,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                         MdmInput input = mdm.Header.FindInputPort(varName);
                         if (input != null)
                         {
-                            if (input.Mode != MdmMode.cpd)
+                            if (input.Mode != MdmMode.P)
                             {
                                 if (DoesOutputMake(input))
                                 {
@@ -629,7 +629,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                             MdmOutput output = mdm.Header.FindOutputPort(varName);
                             if (output != null)
                             {
-                                if (output.Mode == MdmMode.p && output.ImagName == varName)
+                                if (output.Mode == MdmMode.X && output.ImagName == varName)
                                 {
                                     output.ImagData = data;
                                 }
@@ -638,7 +638,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                                     output.Data = data;
                                 }
 
-                                if (output.Mode == MdmMode.cp)
+                                if (output.Mode == MdmMode.R)
                                 {
                                     output.ImagData = CreateDummyImagData(dim1, dim2);
                                 }
@@ -810,14 +810,14 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             switch (scale)
             {
                 case "LINEAR":
-                    if (locus == "Single") return MdmSweepType.linear;
-                    if (locus == "Double") return MdmSweepType.dpLinear;
+                    if (locus == "Single") return MdmSweepType.LIN;
+                    if (locus == "Double") return MdmSweepType.LIN_DOUBLE;
                     throw new UnknownParameterException("Measurement.Primary.Locus", locus);
                 case "LOG10":
                 case "LOG25":
                 case "LOG50":
-                    if (locus == "Single") return MdmSweepType.log;
-                    if (locus == "Double") return MdmSweepType.dpLog;
+                    if (locus == "Single") return MdmSweepType.LOG;
+                    if (locus == "Double") return MdmSweepType.LOG_DOUBLE;
                     throw new UnknownParameterException("Measurement.Primary.Locus", locus);
             }
             throw new UnknownParameterException("Measurement.Primary.Scale", scale);

@@ -46,6 +46,29 @@ namespace MdmFileConversionTests
         }
 
         [Fact]
+        public void MultiChannelSynchronisesVar1ChannelsToTheFirstOfThem()
+        {
+            string parameters = "Channel.Unit=SMU1:HR,SMU2:HR,SMU3:HR;Channel.IName=I1,I2,I3;Channel.VName=V1,V2,V3;" +
+                "Channel.Mode=I,V,V;Channel.Func=CONST,VAR1,VAR1;" +
+                "Measurement.Primary.Locus=Single;Measurement.Primary.Scale=LINEAR;" +
+                "Measurement.Primary.Start=0,1;Measurement.Primary.Stop=1,3;Measurement.Primary.Count=3;" +
+                "Measurement.Bias.Source=1E-6;Measurement.Bias.Compliance=2,0.1,0.1";
+            string vectors = "V2 3 1 0 0.5 1;V3 3 1 1 2 3;I2 3 1 1 2 3";
+            Caller caller = new Caller(false, false, false);
+            string[] lines = caller.Convert(Caller.TestData("MC_I0", "Multi Channel I/V Sweep", parameters, vectors));
+            Assert.Contains("V3 V SMU3HR GROUND SMU3HR 0.1 SYNC 2 1 V2", lines);
+            Assert.Contains("# V2 V3 I2", lines);
+            Assert.Contains("0.5 2 2", lines);
+
+            string mixed = Caller.TestData("MC", "Multi Channel I/V Sweep", parameters.Replace("Mode=I,V,V", "Mode=V,I,V"), vectors);
+            using (XtrReader reader = caller.Open(mixed))
+            {
+                XtrFormatException e = Assert.Throws<XtrFormatException>(delegate { reader.ReadTestDataList(); });
+                Assert.Equal("20004: Could not convert test setup using different V/I mode for VAR1 channels.", e.Message);
+            }
+        }
+
+        [Fact]
         public void CvSweepBiasesSmuAndCmuAndNamesAMissingImaginaryPart()
         {
             string parameters = "Channel.UnitTyp=CMU,SMU;Channel.Unit=CMU1:MF,SMU1:HR;Channel.VName=Vc,Vs;" +

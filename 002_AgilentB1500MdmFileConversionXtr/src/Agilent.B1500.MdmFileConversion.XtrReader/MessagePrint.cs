@@ -103,7 +103,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             if ((num.Count) <= 1) { return; }
     
             // MODE must be same
-            M.MdmMode mode = ((M.MdmPort)Mdm.Header.Inputs[0]).Mode;
+            M.MdmMode mode = ((M.MdmPort)Mdm.Header.Inputs[num[0]]).Mode;
             for (int i = 1; i < num.Count; ++i)
             {
                 if (mode != ((M.MdmPort)Mdm.Header.Inputs[num[i]]).Mode)

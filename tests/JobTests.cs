@@ -92,14 +92,14 @@ namespace MdmFileConversionTests
         }
 
         [Theory]
-        [InlineData("Sampling", "", "", "20001: Unsupported primitive test: Sampling.")]
+        [InlineData("Sampling", "LINEAR", "LINEAR", "20001: Unsupported primitive test: Sampling.")]
         [InlineData("I/V Sweep", "Start=0", "Start=abc", "20011: Invalid character: abc. Could not convert to double.")]
         [InlineData("I/V Sweep", "LINEAR;Measurement.Primary.Start=0", "LOG10;Measurement.Primary.Start=0",
             "20003: Could not calculate log sweep from start: 0 to stop: 1.")]
         [InlineData("I/V Sweep", "VAR1,VAR2,CONST", "VAR1,VAR2,VAR2", "20006: Invalid value for the element: VAR2. Maximum limit is 1.")]
         public void TestThatCanNotBeConvertedIsReportedAndTheNextGoesOn(string testName, string oldText, string newText, string message)
         {
-            string badTest = Caller.TestData("Bad", testName, oldText == string.Empty ? IvParameters : IvParameters.Replace(oldText, newText), IvVectors);
+            string badTest = Caller.TestData("Bad", testName, IvParameters.Replace(oldText, newText), IvVectors);
             using (XtrReader reader = new Caller(false, false, false).Open(badTest + IvTest))
             {
                 XtrFormatException e = Assert.Throws<XtrFormatException>(delegate { reader.ReadTestDataList(); });

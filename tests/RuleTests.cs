@@ -59,6 +59,8 @@ namespace MdmFileConversionTests
             Assert.Contains("V3 V SMU3HR GROUND SMU3HR 0.1 SYNC 2 1 V2", lines);
             Assert.Contains("# V2 V3 I2", lines);
             Assert.Contains("0.5 2 2", lines);
+            string flat = parameters.Replace("Start=0,1;Measurement.Primary.Stop=1,3", "Start=0.5,2;Measurement.Primary.Stop=0.5,2");
+            Assert.Contains("V3 V SMU3HR GROUND SMU3HR 0.1 SYNC 0 2 V2", caller.Convert(Caller.TestData("MC_F", "Multi Channel I/V Sweep", flat, vectors)));
 
             string mixed = Caller.TestData("MC", "Multi Channel I/V Sweep", parameters.Replace("Mode=I,V,V", "Mode=V,I,V"), vectors);
             using (XtrReader reader = caller.Open(mixed))

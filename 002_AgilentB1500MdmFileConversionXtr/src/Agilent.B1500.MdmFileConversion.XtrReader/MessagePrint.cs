@@ -154,7 +154,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     {
                         // if master paramter doesn't vary.
                         Mdm.Header.Inputs[num[i]].Sweep.Ratio = 0.0;
-                        Mdm.Header.Inputs[num[i]].Sweep.Offset = slaveStart - masterStart;
+                        Mdm.Header.Inputs[num[i]].Sweep.Offset = slaveStart;
                     }
                     else
                     {

@@ -308,7 +308,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             switch (primitiveTestName)
             {
                 case "I/V Sweep":
-                    return new XtrReaderfIVSweep(this);
+                    return new XtrReaderIVSweep(this);
                 case "Multi Channel I/V Sweep":
                     return new XtrReaderMultiChannelIVSweep(this);
                 case "C-V Sweep":

@@ -3,9 +3,9 @@ using M = Agilent.B1500.MdmFileConversion.Mdm;
 
 namespace Agilent.B1500.MdmFileConversion.XtrReader
 {
-    internal class XtrReaderfIVSweep : XtrReader
+    internal class XtrReaderIVSweep : XtrReader
     {
-        public XtrReaderfIVSweep(XtrReader reader)
+        public XtrReaderIVSweep(XtrReader reader)
             : base(reader)
         {
         }

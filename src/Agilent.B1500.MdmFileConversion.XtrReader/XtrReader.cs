@@ -346,7 +346,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     default:
                         throw new UnknownParameterException("Channel.Mode", param["Channel.Mode"][i]);
                 }
-                if (unit == ("GNDU:GND"))
+                if (unit == "GNDU:GND")
                 {
                     logging.AppendWarningText(String.Format("20012: Invalid Unit: {0}. IC-CAP does not support this Unit.", unit));
                 }
@@ -361,7 +361,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         {
             int indexForSync = 0;
             int indexForSyncP = 0;
-            int indexForVarbleP2 = 0;
+            int indexForVar2 = 0;
             for (int i = 0; i < param["Channel.Func"].Count; i++)
             {
                 switch (param["Channel.Func"][i])
@@ -375,12 +375,12 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                         indexForSyncP++;
                         break;
                     case "VAR2":
-                        if (indexForVarbleP2 > 0)
+                        if (indexForVar2 > 0)
                         {
                             throw new NumberExceededException("Channel.Func", "VAR2", 1);
                         }
-                        ConvertSweepVar2(param, mdm.Header.Inputs[i], indexForVarbleP2);
-                        indexForVarbleP2++;
+                        ConvertSweepVar2(param, mdm.Header.Inputs[i], indexForVar2);
+                        indexForVar2++;
                         break;
                     case "CONST":
                         ConvertSweepConst(param, mdm.Header.Inputs[i], i);
@@ -406,13 +406,12 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             if (sweep.Type == MdmSweepType.LIN
                 || sweep.Type == MdmSweepType.LIN_DOUBLE)
             {
-                List<string> param_ary;
-                if (param.TryGetValue("Measurement.Primary.Step", out param_ary))
+                if (param.ContainsKey("Measurement.Primary.Step"))
                 {
                     sweep.Step = DoubleParse("Measurement.Primary.Step", param["Measurement.Primary.Step"][index]);
                     sweep.Number = CalLinearSweepNumber(sweep.Start, sweep.Stop, sweep.Step);
                 }
-                else if (param.TryGetValue("Measurement.Primary.Count", out param_ary))
+                else if (param.ContainsKey("Measurement.Primary.Count"))
                 {
                     sweep.Number = GetSweepCount(param);
                     sweep.Step = CalLinearSweepStep(sweep.Start, sweep.Stop, sweep.Number);
@@ -452,13 +451,13 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             sweep.Type = MdmSweepType.SYNC;
             sweep.Ratio = DoubleParse("Measurement.Synchronous.Ratio", param["Measurement.Synchronous.Ratio"][0]);
             sweep.Offset = DoubleParse("Measurement.Synchronous.Offset", param["Measurement.Synchronous.Offset"][0]);
-            string masterSweep_ = GetMasterSweep(param);
-            MdmInput mast = mdm.Header.FindInputPort(masterSweep_);
-            if (mast == null)
+            string masterName = GetMasterSweep(param);
+            MdmInput master = mdm.Header.FindInputPort(masterName);
+            if (master == null)
             {
-                throw new Mdm.InternalErrorException(String.Format("Not found master sweep of sync:{0}", masterSweep_));
+                throw new Mdm.InternalErrorException(String.Format("Not found master sweep of sync:{0}", masterName));
             }
-            sweep.MasterInput = mast;
+            sweep.MasterInput = master;
             if (param.ContainsKey("Measurement.Synchronous.Compliance"))
             {
                 input.Compliance = DoubleParse("Measurement.Synchronous.Compliance", param["Measurement.Synchronous.Compliance"][0]);
@@ -766,7 +765,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                     {
                         if (xr.Value == "NaN")
                         {
-                            val = 9.91e+37;
+                            val = MdmFileConversion.Mdm.Mdm.NaN_value;
                         }
                         else
                         {
@@ -840,12 +839,12 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
 
         double CalLinearSweepStep(double start, double stop, int number)
         {
-            return (stop - start) / ((double)(number) - 1);
+            return (stop - start) / (number - 1);
         }
 
         double CalLinearSweepStop(double start, double step, int number)
         {
-            return start + step * (double)(number - 1);
+            return start + step * (number - 1);
         }
 
         int ConvertSweepLog(string scale)
@@ -879,7 +878,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             }
             else
             {
-                double tN = Math.Abs(Math.Log10(Math.Abs(start)) - Math.Log10(Math.Abs(stop))) * (double)(number);
+                double tN = Math.Abs(Math.Log10(Math.Abs(start)) - Math.Log10(Math.Abs(stop))) * number;
                 totalNum = (int)Math.Ceiling(tN) + 1;
             }
             return totalNum;
@@ -887,7 +886,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
 
         double CalculateLogSweepStop(double start, int number, int totalNumber)
         {
-            return start * Math.Pow((Math.Pow(10.0, 1.0 / (double)(number))), (double)(totalNumber - 1));
+            return start * Math.Pow(Math.Pow(10.0, 1.0 / number), totalNumber - 1);
         }
 
         string GetMasterSweep(Dictionary<string, List<string>> param)
@@ -1020,9 +1019,9 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 List <string> list = parameters[name];
                 for (int j = 0; j < list.Count; ++j)
                 {
-                    if (valueMaxLength < list[j].ToString().Length)
+                    if (valueMaxLength < list[j].Length)
                     {
-                        valueMaxLength = list[j].ToString().Length;
+                        valueMaxLength = list[j].Length;
                     }
                 }
             }

@@ -22,7 +22,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
             this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.P));
             int cur = this.Mdm.Header.Inputs.Count - 1;
             this.Mdm.Header.Inputs[cur].ParamName = "CV_FREQ";
-            ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Unit = param["Channel.Unit"][index];
+            this.Mdm.Header.Inputs[cur].Unit = param["Channel.Unit"][index];
             this.Mdm.Header.Inputs[cur].Sweep.Type = M.MdmSweepType.LIST;
             this.Mdm.Header.Inputs[cur].Sweep.Order = 2;
             this.Mdm.Header.Inputs[cur].Sweep.Number = param["Measurement.Secondary.Frequency"].Count;
@@ -61,9 +61,9 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
 
             this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.V));
             int cur = this.Mdm.Header.Inputs.Count - 1;
-            ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node1 = unit;
-            ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node2 = "GROUND";
-            ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Unit = unit;
+            this.Mdm.Header.Inputs[cur].Node1 = unit;
+            this.Mdm.Header.Inputs[cur].Node2 = "GROUND";
+            this.Mdm.Header.Inputs[cur].Unit = unit;
             ConvertSweepVar1(param, this.Mdm.Header.Inputs[cur], 0);
 
             if ((indexSmu != -1) && (indexCmu != -1))
@@ -73,9 +73,9 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
                 unit = param["Channel.Unit"][indexCmu];
                 this.Mdm.Header.Inputs.Add(new M.MdmInput(vName, M.MdmMode.V));
                 cur = this.Mdm.Header.Inputs.Count - 1;
-                ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node1 = unit;
-                ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Node2 = "GROUND";
-                ((M.MdmPort)this.Mdm.Header.Inputs[cur]).Unit = unit;
+                this.Mdm.Header.Inputs[cur].Node1 = unit;
+                this.Mdm.Header.Inputs[cur].Node2 = "GROUND";
+                this.Mdm.Header.Inputs[cur].Unit = unit;
                 ConvertSweepConst(param, this.Mdm.Header.Inputs[cur], indexCmu);
             }
         }

@@ -10,7 +10,7 @@ namespace Agilent.B1500.MdmFileConversion.XtrReader
         {
             get
             {
-                return string.Format("20004: Could not convert test setup using different V/I mode for VAR1 channels.");
+                return "20004: Could not convert test setup using different V/I mode for VAR1 channels.";
             }
         }
     }
